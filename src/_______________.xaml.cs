@@ -62,7 +62,7 @@ namespace HelperTool2
             List<TextBox> texts = LogicalTreeHelper.GetChildren(grid2).OfType<TextBox>().Where(tb => tb.Name.StartsWith("Mute_")).ToList();
             for (int j = 0; j < oddLines.Count; j++)
             {
-                string[] parts2 = evenLines[j].Split(':');
+                string[] parts2 = evenLines[j].Split(new[] { ':' }, 2);
                 string[] parts1 = oddLines[j].Split(':');
                 string textContent2 = parts2[1].Trim();
                 string textContent1 = parts1[1].Trim();
@@ -100,7 +100,7 @@ namespace HelperTool2
             List<TextBox> texts = LogicalTreeHelper.GetChildren(grid2).OfType<TextBox>().Where(tb => tb.Name.StartsWith("Warn_")).ToList();
             for (int j = 0; j < oddLines.Count; j++)
             {
-                string[] parts2 = evenLines[j].Split(':');
+                string[] parts2 = evenLines[j].Split(new[] { ':' }, 2);
                 string[] parts1 = oddLines[j].Split(':');
                 string textContent2 = parts2[1].Trim();
                 string textContent1 = parts1[1].Trim();
@@ -537,6 +537,7 @@ namespace HelperTool2
             {
                 button.Content = "...";
                 button.IsChecked = true;
+                PreviewKeyDown -= Window_PreviewKeyDown; // Не подписываемся дважды при повторном нажатии
                 PreviewKeyDown += Window_PreviewKeyDown;
                 _currentWarnButton = button; // Сохраняем ссылку на кнопку
             }
@@ -548,6 +549,7 @@ namespace HelperTool2
             {
                 button.Content = "...";
                 button.IsChecked = true;
+                PreviewKeyDown -= Window_PreviewKeyDown1; // Не подписываемся дважды при повторном нажатии
                 PreviewKeyDown += Window_PreviewKeyDown1;
                 _currentWarnButton = button; // Сохраняем ссылку на кнопку
             }
