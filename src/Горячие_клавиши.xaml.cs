@@ -45,10 +45,10 @@ namespace HelperTool2
             List<List<string>> blocks = SplitIntoBlocks(allLines);
 
             // Проверяем блоки
-            List<List<string>> validBlocks = ValidateBlocks1(blocks, false);
+            List<List<string>> validBlocks = ValidateMuteBlocks(blocks, false);
 
             // Перезаписываем файл только валидными блоками
-            WriteBlocksToFile1(validBlocks);
+            WriteMuteBlocksToFile(validBlocks);
 
 
             List<string> lines = File.ReadAllLines(MuteFile).ToList();
@@ -83,10 +83,10 @@ namespace HelperTool2
             List<List<string>> blocks = SplitIntoBlocks(allLines);
 
             // Проверяем блоки
-            List<List<string>> validBlocks = ValidateBlocks(blocks, true);
+            List<List<string>> validBlocks = ValidateWarnBlocks(blocks, true);
 
             // Перезаписываем файл только валидными блоками
-            WriteBlocksToFile(validBlocks);
+            WriteWarnBlocksToFile(validBlocks);
 
 
             List<string> lines = File.ReadAllLines(WarnFile).ToList();
@@ -130,14 +130,14 @@ namespace HelperTool2
             return blocks;
         }
 
-        private static List<List<string>> ValidateBlocks(List<List<string>> blocks, bool isWarn)
+        private static List<List<string>> ValidateWarnBlocks(List<List<string>> blocks, bool isWarn)
         {
             List<List<string>> validBlocks = new List<List<string>>();
             HashSet<string> existingButtonValues = new HashSet<string>();
 
             foreach (List<string> block in blocks)
             {
-                if (IsValidBlock(block, isWarn, existingButtonValues))
+                if (IsValidWarnBlock(block, isWarn, existingButtonValues))
                 {
                     validBlocks.Add(block);
                 }
@@ -146,14 +146,14 @@ namespace HelperTool2
             return validBlocks;
         }
 
-        private static List<List<string>> ValidateBlocks1(List<List<string>> blocks, bool isWarn)
+        private static List<List<string>> ValidateMuteBlocks(List<List<string>> blocks, bool isWarn)
         {
             List<List<string>> validBlocks = new List<List<string>>();
             HashSet<string> existingButtonValues = new HashSet<string>();
 
             foreach (List<string> block in blocks)
             {
-                if (IsValidBlock1(block, isWarn, existingButtonValues))
+                if (IsValidMuteBlock(block, isWarn, existingButtonValues))
                 {
                     validBlocks.Add(block);
                 }
@@ -162,7 +162,7 @@ namespace HelperTool2
             return validBlocks;
         }
 
-        private static bool IsValidBlock(List<string> block, bool isWarn, HashSet<string> existingButtonValues)
+        private static bool IsValidWarnBlock(List<string> block, bool isWarn, HashSet<string> existingButtonValues)
         {
             // Проверяем структуру блока
             if (block == null || block.Count != 2)
@@ -208,7 +208,7 @@ namespace HelperTool2
             return true;
         }
 
-        private static bool IsValidBlock1(List<string> block, bool isWarn, HashSet<string> existingButtonValues)
+        private static bool IsValidMuteBlock(List<string> block, bool isWarn, HashSet<string> existingButtonValues)
         {
             // Проверяем структуру блока
             if (block == null || block.Count != 2)
@@ -288,7 +288,7 @@ namespace HelperTool2
             }
         }
 
-        private static void WriteBlocksToFile(List<List<string>> blocks)
+        private static void WriteWarnBlocksToFile(List<List<string>> blocks)
         {
             using (StreamWriter writer = new StreamWriter(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "HelperTool2", "WarnHotKey.txt")))
             {
@@ -300,7 +300,7 @@ namespace HelperTool2
             }
         }
 
-        private static void WriteBlocksToFile1(List<List<string>> blocks)
+        private static void WriteMuteBlocksToFile(List<List<string>> blocks)
         {
             using (StreamWriter writer = new StreamWriter(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "HelperTool2", "MuteHotKey.txt")))
             {
@@ -321,13 +321,13 @@ namespace HelperTool2
         {
             DragMove();
         }
-        private void Window_PreviewKeyDown(object sender, KeyEventArgs e)
+        private void Window_PreviewKeyDownWarn(object sender, KeyEventArgs e)
         {
-            if (_currentWarnButton == null) return;
+            if (_currentButton == null) return;
 
             // Escape сбрасывает назначение клавиши
             string keyName = e.Key == Key.Escape ? "Клавиша" : e.Key.ToString();
-            bool isKeyUsed = CheckKeyUsage(keyName, _currentWarnButton, "Warn");
+            bool isKeyUsed = CheckKeyUsage(keyName, _currentButton, "Warn");
 
             if (e.Key == Key.LeftCtrl || e.Key == Key.Return)
             {
@@ -399,20 +399,20 @@ namespace HelperTool2
                 return;
             }
 
-            _currentWarnButton.Content = keyName;
+            _currentButton.Content = keyName;
             Keyboard.ClearFocus();
-            _currentWarnButton.IsChecked = false;
-            PreviewKeyDown -= Window_PreviewKeyDown;
-            _currentWarnButton = null;
+            _currentButton.IsChecked = false;
+            PreviewKeyDown -= Window_PreviewKeyDownWarn;
+            _currentButton = null;
         }
 
-        private void Window_PreviewKeyDown1(object sender, KeyEventArgs e)
+        private void Window_PreviewKeyDownMute(object sender, KeyEventArgs e)
         {
-            if (_currentWarnButton == null) return;
+            if (_currentButton == null) return;
 
             // Escape сбрасывает назначение клавиши
             string keyName = e.Key == Key.Escape ? "Клавиша" : e.Key.ToString();
-            bool isKeyUsed = CheckKeyUsage(keyName, _currentWarnButton, "Mute");
+            bool isKeyUsed = CheckKeyUsage(keyName, _currentButton, "Mute");
 
             if (e.Key == Key.LeftCtrl || e.Key == Key.Return)
             {
@@ -484,11 +484,11 @@ namespace HelperTool2
                 return;
             }
 
-            _currentWarnButton.Content = keyName;
+            _currentButton.Content = keyName;
             Keyboard.ClearFocus();
-            _currentWarnButton.IsChecked = false;
-            PreviewKeyDown -= Window_PreviewKeyDown1;
-            _currentWarnButton = null;
+            _currentButton.IsChecked = false;
+            PreviewKeyDown -= Window_PreviewKeyDownMute;
+            _currentButton = null;
         }
 
         private bool CheckKeyUsage(string keyName, ToggleButton currentButton, string buttonType)
@@ -529,7 +529,7 @@ namespace HelperTool2
             return button.Name.Contains("Mute");
         }
 
-        private ToggleButton _currentWarnButton;
+        private ToggleButton _currentButton;
 
         private void Button_Click_1(object sender, RoutedEventArgs e)
         {
@@ -537,9 +537,9 @@ namespace HelperTool2
             {
                 button.Content = "...";
                 button.IsChecked = true;
-                PreviewKeyDown -= Window_PreviewKeyDown; // Не подписываемся дважды при повторном нажатии
-                PreviewKeyDown += Window_PreviewKeyDown;
-                _currentWarnButton = button; // Сохраняем ссылку на кнопку
+                PreviewKeyDown -= Window_PreviewKeyDownWarn; // Не подписываемся дважды при повторном нажатии
+                PreviewKeyDown += Window_PreviewKeyDownWarn;
+                _currentButton = button; // Сохраняем ссылку на кнопку
             }
         }
 
@@ -549,9 +549,9 @@ namespace HelperTool2
             {
                 button.Content = "...";
                 button.IsChecked = true;
-                PreviewKeyDown -= Window_PreviewKeyDown1; // Не подписываемся дважды при повторном нажатии
-                PreviewKeyDown += Window_PreviewKeyDown1;
-                _currentWarnButton = button; // Сохраняем ссылку на кнопку
+                PreviewKeyDown -= Window_PreviewKeyDownMute; // Не подписываемся дважды при повторном нажатии
+                PreviewKeyDown += Window_PreviewKeyDownMute;
+                _currentButton = button; // Сохраняем ссылку на кнопку
             }
         }
 
@@ -568,7 +568,7 @@ namespace HelperTool2
             }
         }
 
-        private void WarnText_GotFocus1(object sender, RoutedEventArgs e)
+        private void MuteText_GotFocus(object sender, RoutedEventArgs e)
         {
             if (sender is TextBox textBox && textBox.Name.StartsWith("Mute_"))
             {
@@ -594,7 +594,7 @@ namespace HelperTool2
             }
         }
 
-        private void WarnText_LostFocus1(object sender, RoutedEventArgs e)
+        private void MuteText_LostFocus(object sender, RoutedEventArgs e)
         {
             if (sender is TextBox textBox && textBox.Name.StartsWith("Mute_"))
             {
@@ -627,7 +627,7 @@ namespace HelperTool2
             }
         }
 
-        private void WarnText_KeyDown1(object sender, KeyEventArgs e)
+        private void MuteText_KeyDown(object sender, KeyEventArgs e)
         {
             if (sender is TextBox textBox && textBox.Name.StartsWith("Mute_"))
             {
@@ -765,7 +765,7 @@ namespace HelperTool2
                 // Если клавиша осталась в состоянии "ожидания" - сбрасываем
                 if (button.Content.ToString() == "...")
                 {
-                    PreviewKeyDown -= Window_PreviewKeyDown;
+                    PreviewKeyDown -= Window_PreviewKeyDownWarn;
                     button.Content = "Клавиша";
                 }
             }
@@ -780,13 +780,13 @@ namespace HelperTool2
                 // Если клавиша осталась в состоянии "ожидания" - сбрасываем
                 if (button.Content.ToString() == "...")
                 {
-                    PreviewKeyDown -= Window_PreviewKeyDown1;
+                    PreviewKeyDown -= Window_PreviewKeyDownMute;
                     button.Content = "Клавиша";
                 }
             }
         }
 
-        private void Grid_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        private void Окно_MouseButtonDown(object sender, MouseButtonEventArgs e)
         {
             foreach (TextBox textBox in FindVisualChildren<TextBox>(grid2))
             {
@@ -929,9 +929,9 @@ namespace HelperTool2
                 newText.Name = $"Mute_Text{maxNumber + 1}";
                 newText.Text = "Введите причину(ы) сюда";
                 newText.Margin = new Thickness(lastText.Margin.Left, lastText.Margin.Top + 50, lastText.Margin.Right, lastText.Margin.Bottom);
-                newText.GotFocus += WarnText_GotFocus1;
-                newText.LostFocus += WarnText_LostFocus1;
-                newText.KeyDown += WarnText_KeyDown1;
+                newText.GotFocus += MuteText_GotFocus;
+                newText.LostFocus += MuteText_LostFocus;
+                newText.KeyDown += MuteText_KeyDown;
                 grid2.Children.Add(newText);
             }
 
@@ -945,7 +945,7 @@ namespace HelperTool2
                 newButton.LostFocus += MuteButton_LostFocus;
                 grid2.Children.Add(newButton);
             }
-            UpdateLayout1();
+            UpdateMuteLayout();
             CheckDelButtonsAvailability();
         }
 
@@ -1000,7 +1000,7 @@ namespace HelperTool2
                 newButton.LostFocus += WarnButton_LostFocus;
                 grid2.Children.Add(newButton);
             }
-            UpdateLayout();
+            UpdateWarnLayout();
             CheckDelButtonsAvailability();
         }
 
@@ -1091,7 +1091,7 @@ namespace HelperTool2
                 newButton.LostFocus += WarnButton_LostFocus;
                 grid2.Children.Add(newButton);
             }
-            UpdateLayout();
+            UpdateWarnLayout();
             CheckDelButtonsAvailability();
         }
 
@@ -1109,7 +1109,7 @@ namespace HelperTool2
             }
         }
 
-        public void UpdateLayout()
+        public void UpdateWarnLayout()
         {
             grid2.Height += 50;
             AddWarn.Margin = new Thickness(AddWarn.Margin.Left, AddWarn.Margin.Top + 50, AddWarn.Margin.Right, AddWarn.Margin.Bottom);
@@ -1181,19 +1181,19 @@ namespace HelperTool2
                 return;
             }
 
-            TextBox newText = CloneElement1(lastText) as TextBox;
+            TextBox newText = CloneElement(lastText) as TextBox;
             if (newText != null)
             {
                 newText.Name = $"Mute_Text{maxNumber + 1}";
                 newText.Text = "Введите причину(ы)";
                 newText.Margin = new Thickness(lastText.Margin.Left, lastText.Margin.Top + 50, lastText.Margin.Right, lastText.Margin.Bottom);
-                newText.GotFocus += WarnText_GotFocus1;
-                newText.LostFocus += WarnText_LostFocus1;
-                newText.KeyDown += WarnText_KeyDown1;
+                newText.GotFocus += MuteText_GotFocus;
+                newText.LostFocus += MuteText_LostFocus;
+                newText.KeyDown += MuteText_KeyDown;
                 grid2.Children.Add(newText);
             }
 
-            ToggleButton newButton = lastButton != null ? CloneElement1(lastButton) as ToggleButton : null;
+            ToggleButton newButton = lastButton != null ? CloneElement(lastButton) as ToggleButton : null;
             if (newButton != null)
             {
                 newButton.Name = $"Mute_Button{maxNumber + 1}";
@@ -1203,25 +1203,11 @@ namespace HelperTool2
                 newButton.LostFocus += MuteButton_LostFocus;
                 grid2.Children.Add(newButton);
             }
-            UpdateLayout1();
+            UpdateMuteLayout();
             CheckDelButtonsAvailability();
         }
 
-        private UIElement CloneElement1(UIElement original)
-        {
-            if (original == null) return null;
-
-            string xaml = XamlWriter.Save(original);
-            using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(xaml)))
-            {
-                using (var reader = new System.Xml.XmlTextReader(stream))
-                {
-                    return XamlReader.Load(reader) as UIElement;
-                }
-            }
-        }
-
-        public void UpdateLayout1()
+        public void UpdateMuteLayout()
         {
             grid2.Height += 50;
             AddMute.Margin = new Thickness(AddMute.Margin.Left, AddMute.Margin.Top + 50, AddMute.Margin.Right, AddMute.Margin.Bottom);
