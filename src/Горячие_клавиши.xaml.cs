@@ -52,8 +52,8 @@ namespace HelperTool2
 
 
             List<string> lines = File.ReadAllLines(MuteFile).ToList();
-            List<string> oddLines = lines.Where((line2, index) => index % 2 != 0).ToList();
-            List<string> evenLines = lines.Where((line2, index) => index % 2 == 0).ToList();
+            List<string> oddLines = lines.Where((line, index) => index % 2 != 0).ToList();
+            List<string> evenLines = lines.Where((line, index) => index % 2 == 0).ToList();
             for (int j = 1; j < oddLines.Count; j++)
             {
                 AddMuteFromSett();
@@ -62,12 +62,8 @@ namespace HelperTool2
             List<TextBox> texts = LogicalTreeHelper.GetChildren(grid2).OfType<TextBox>().Where(tb => tb.Name.StartsWith("Mute_")).ToList();
             for (int j = 0; j < oddLines.Count; j++)
             {
-                string[] parts2 = evenLines[j].Split(new[] { ':' }, 2);
-                string[] parts1 = oddLines[j].Split(':');
-                string textContent2 = parts2[1].Trim();
-                string textContent1 = parts1[1].Trim();
-                texts[j].Text = textContent2;
-                buttons[j].Content = textContent1;
+                texts[j].Text = evenLines[j].Split(new[] { ':' }, 2)[1].Trim();
+                buttons[j].Content = oddLines[j].Split(':')[1].Trim();
             }
             SaveSettingsMute();
         }
@@ -90,8 +86,8 @@ namespace HelperTool2
 
 
             List<string> lines = File.ReadAllLines(WarnFile).ToList();
-            List<string> oddLines = lines.Where((line2, index) => index % 2 != 0).ToList();
-            List<string> evenLines = lines.Where((line2, index) => index % 2 == 0).ToList();
+            List<string> oddLines = lines.Where((line, index) => index % 2 != 0).ToList();
+            List<string> evenLines = lines.Where((line, index) => index % 2 == 0).ToList();
             for (int j = 1; j < oddLines.Count; j++)
             {
                 AddWarnFromSett();
@@ -100,12 +96,8 @@ namespace HelperTool2
             List<TextBox> texts = LogicalTreeHelper.GetChildren(grid2).OfType<TextBox>().Where(tb => tb.Name.StartsWith("Warn_")).ToList();
             for (int j = 0; j < oddLines.Count; j++)
             {
-                string[] parts2 = evenLines[j].Split(new[] { ':' }, 2);
-                string[] parts1 = oddLines[j].Split(':');
-                string textContent2 = parts2[1].Trim();
-                string textContent1 = parts1[1].Trim();
-                texts[j].Text = textContent2;
-                buttons[j].Content = textContent1;
+                texts[j].Text = evenLines[j].Split(new[] { ':' }, 2)[1].Trim();
+                buttons[j].Content = oddLines[j].Split(':')[1].Trim();
             }
             SaveSettingsWarn();
         }
@@ -334,14 +326,14 @@ namespace HelperTool2
                 if (isAnimating) return;
                 isAnimating = true;
 
-                DoubleAnimation fadeIn2 = new DoubleAnimation
+                DoubleAnimation fadeIn = new DoubleAnimation
                 {
                     To = 1,
                     From = 0,
                     Duration = TimeSpan.FromSeconds(0.3)
                 };
 
-                DoubleAnimation fadeOut21 = new DoubleAnimation
+                DoubleAnimation fadeOut = new DoubleAnimation
                 {
                     To = 0,
                     From = 1,
@@ -349,19 +341,19 @@ namespace HelperTool2
                     BeginTime = TimeSpan.FromSeconds(1)
                 };
 
-                fadeIn2.Completed += (s, a) =>
+                fadeIn.Completed += (s, a) =>
                 {
-                    Ошибка3.BeginAnimation(OpacityProperty, fadeOut21);
+                    Ошибка3.BeginAnimation(OpacityProperty, fadeOut);
                 };
 
-                fadeOut21.Completed += (s, a) =>
+                fadeOut.Completed += (s, a) =>
                 {
                     Ошибка3.Content = "Клавиша уже была назначена!";
                     isAnimating = false;
                 };
 
                 Ошибка3.Content = "Нельзя использовать эту клавишу!";
-                Ошибка3.BeginAnimation(OpacityProperty, fadeIn2);
+                Ошибка3.BeginAnimation(OpacityProperty, fadeIn);
                 return;
             }
 
@@ -377,7 +369,7 @@ namespace HelperTool2
                     Duration = TimeSpan.FromSeconds(0.3)
                 };
 
-                DoubleAnimation fadeOut12 = new DoubleAnimation
+                DoubleAnimation fadeOut = new DoubleAnimation
                 {
                     To = 0,
                     From = 1,
@@ -387,10 +379,10 @@ namespace HelperTool2
 
                 fadeIn.Completed += (s, a) =>
                 {
-                    Ошибка3.BeginAnimation(OpacityProperty, fadeOut12);
+                    Ошибка3.BeginAnimation(OpacityProperty, fadeOut);
                 };
 
-                fadeOut12.Completed += (s, a) =>
+                fadeOut.Completed += (s, a) =>
                 {
                     isAnimating = false;
                 };
@@ -419,14 +411,14 @@ namespace HelperTool2
                 if (isAnimating) return;
                 isAnimating = true;
 
-                DoubleAnimation fadeIn2 = new DoubleAnimation
+                DoubleAnimation fadeIn = new DoubleAnimation
                 {
                     To = 1,
                     From = 0,
                     Duration = TimeSpan.FromSeconds(0.3)
                 };
 
-                DoubleAnimation fadeOut21 = new DoubleAnimation
+                DoubleAnimation fadeOut = new DoubleAnimation
                 {
                     To = 0,
                     From = 1,
@@ -434,19 +426,19 @@ namespace HelperTool2
                     BeginTime = TimeSpan.FromSeconds(1)
                 };
 
-                fadeIn2.Completed += (s, a) =>
+                fadeIn.Completed += (s, a) =>
                 {
-                    Ошибка3.BeginAnimation(OpacityProperty, fadeOut21);
+                    Ошибка3.BeginAnimation(OpacityProperty, fadeOut);
                 };
 
-                fadeOut21.Completed += (s, a) =>
+                fadeOut.Completed += (s, a) =>
                 {
                     Ошибка3.Content = "Клавиша уже была назначена!";
                     isAnimating = false;
                 };
 
                 Ошибка3.Content = "Нельзя использовать эту клавишу!";
-                Ошибка3.BeginAnimation(OpacityProperty, fadeIn2);
+                Ошибка3.BeginAnimation(OpacityProperty, fadeIn);
                 return;
             }
 
@@ -462,7 +454,7 @@ namespace HelperTool2
                     Duration = TimeSpan.FromSeconds(0.3)
                 };
 
-                DoubleAnimation fadeOut12 = new DoubleAnimation
+                DoubleAnimation fadeOut = new DoubleAnimation
                 {
                     To = 0,
                     From = 1,
@@ -472,10 +464,10 @@ namespace HelperTool2
 
                 fadeIn.Completed += (s, a) =>
                 {
-                    Ошибка3.BeginAnimation(OpacityProperty, fadeOut12);
+                    Ошибка3.BeginAnimation(OpacityProperty, fadeOut);
                 };
 
-                fadeOut12.Completed += (s, a) =>
+                fadeOut.Completed += (s, a) =>
                 {
                     isAnimating = false;
                 };
@@ -695,14 +687,14 @@ namespace HelperTool2
             if (isAnimating) return;
             isAnimating = true;
 
-            DoubleAnimation fadeIn4 = new DoubleAnimation
+            DoubleAnimation fadeIn = new DoubleAnimation
             {
                 To = 1,
                 From = 0,
                 Duration = TimeSpan.FromSeconds(0.3)
             };
 
-            DoubleAnimation fadeOut4 = new DoubleAnimation
+            DoubleAnimation fadeOut = new DoubleAnimation
             {
                 To = 0,
                 From = 1,
@@ -710,17 +702,17 @@ namespace HelperTool2
                 BeginTime = TimeSpan.FromSeconds(1)
             };
 
-            fadeIn4.Completed += (s, a) =>
+            fadeIn.Completed += (s, a) =>
             {
-                Ошибка.BeginAnimation(OpacityProperty, fadeOut4);
+                Ошибка.BeginAnimation(OpacityProperty, fadeOut);
             };
 
-            fadeOut4.Completed += (s, a) =>
+            fadeOut.Completed += (s, a) =>
             {
                 isAnimating = false;
             };
 
-            Ошибка.BeginAnimation(OpacityProperty, fadeIn4);
+            Ошибка.BeginAnimation(OpacityProperty, fadeIn);
         }
 
         private void PlaySaveAnimation()
@@ -728,14 +720,14 @@ namespace HelperTool2
             if (isAnimating) return;
             isAnimating = true;
 
-            DoubleAnimation fadeIn6 = new DoubleAnimation
+            DoubleAnimation fadeIn = new DoubleAnimation
             {
                 To = 1,
                 From = 0,
                 Duration = TimeSpan.FromSeconds(0.3)
             };
 
-            DoubleAnimation fadeOut6 = new DoubleAnimation
+            DoubleAnimation fadeOut = new DoubleAnimation
             {
                 To = 0,
                 From = 1,
@@ -743,17 +735,17 @@ namespace HelperTool2
                 BeginTime = TimeSpan.FromSeconds(1)
             };
 
-            fadeIn6.Completed += (s, a) =>
+            fadeIn.Completed += (s, a) =>
             {
-                Сохранено.BeginAnimation(OpacityProperty, fadeOut6);
+                Сохранено.BeginAnimation(OpacityProperty, fadeOut);
             };
 
-            fadeOut6.Completed += (s, a) =>
+            fadeOut.Completed += (s, a) =>
             {
                 isAnimating = false;
             };
 
-            Сохранено.BeginAnimation(OpacityProperty, fadeIn6);
+            Сохранено.BeginAnimation(OpacityProperty, fadeIn);
         }
 
         private void WarnButton_LostFocus(object sender, RoutedEventArgs e)
@@ -797,13 +789,13 @@ namespace HelperTool2
                 textBox.RaiseEvent(fakeEvent);
             }
 
-            foreach (ToggleButton HotKeys in FindVisualChildren<ToggleButton>(grid2))
+            foreach (ToggleButton button in FindVisualChildren<ToggleButton>(grid2))
             {
-                KeyEventArgs fakeEvent1 = new KeyEventArgs(Keyboard.PrimaryDevice, PresentationSource.FromVisual(HotKeys), 0, Key.Escape)
+                KeyEventArgs fakeEvent = new KeyEventArgs(Keyboard.PrimaryDevice, PresentationSource.FromVisual(button), 0, Key.Escape)
                 {
                     RoutedEvent = UIElement.PreviewKeyDownEvent
                 };
-                HotKeys.RaiseEvent(fakeEvent1);
+                button.RaiseEvent(fakeEvent);
             }
         }
 
