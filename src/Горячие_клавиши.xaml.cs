@@ -1212,7 +1212,7 @@ namespace HelperTool2
                 .Where(el => el.Name.StartsWith("Warn_Text") || el.Name.StartsWith("Warn_Button"))
                 .ToList();
 
-            // 🔥 НАХОДИМ СУЩЕСТВУЮЩИЕ НОМЕРА БЛОКОВ
+            // Находим существующие номера блоков
             List<int> existingNumbers = new List<int>();
             foreach (FrameworkElement item in items)
             {
@@ -1229,12 +1229,12 @@ namespace HelperTool2
                 return;
             }
 
-            // 🔥 НАХОДИМ МАКСИМАЛЬНЫЙ СУЩЕСТВУЮЩИЙ НОМЕР
+            // Находим максимальный существующий номер
             int maxNumber = existingNumbers.Max();
 
             if (maxNumber > 1)
             {
-                // 🔥 ИЩЕМ ЭЛЕМЕНТЫ ТОЛЬКО СУЩЕСТВУЮЩЕГО НОМЕРА
+                // Ищем элементы только существующего номера
                 List<FrameworkElement> lastItems = grid2.Children.OfType<FrameworkElement>()
                     .Where(el => el.Name == $"Warn_Text{maxNumber}" || el.Name == $"Warn_Button{maxNumber}")
                     .ToList();
@@ -1262,7 +1262,7 @@ namespace HelperTool2
                 .Where(el => el.Name.StartsWith("Mute_Text") || el.Name.StartsWith("Mute_Button"))
                 .ToList();
 
-            // 🔥 НАХОДИМ СУЩЕСТВУЮЩИЕ НОМЕРА БЛОКОВ
+            // Находим существующие номера блоков
             List<int> existingNumbers = new List<int>();
             foreach (FrameworkElement item in items)
             {
@@ -1279,12 +1279,12 @@ namespace HelperTool2
                 return;
             }
 
-            // 🔥 НАХОДИМ МАКСИМАЛЬНЫЙ СУЩЕСТВУЮЩИЙ НОМЕР
+            // Находим максимальный существующий номер
             int maxNumber = existingNumbers.Max();
 
             if (maxNumber > 1)
             {
-                // 🔥 ИЩЕМ ЭЛЕМЕНТЫ ТОЛЬКО СУЩЕСТВУЮЩЕГО НОМЕРА
+                // Ищем элементы только существующего номера
                 List<FrameworkElement> lastItems = grid2.Children.OfType<FrameworkElement>()
                     .Where(el => el.Name == $"Mute_Text{maxNumber}" || el.Name == $"Mute_Button{maxNumber}")
                     .ToList();
